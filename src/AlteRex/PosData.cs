@@ -1,0 +1,27 @@
+using static System._BitConvertExtensions;
+
+namespace AlteRex
+{
+	/// <summary>
+	/// 位置數據
+	/// </summary>
+	[System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Sequential, Pack = 1)]
+	public struct PosData
+	{
+		public int Type;
+		public int Form;
+		public int Tool;
+		public int User;
+		public int ExForm;
+		public int Axis1;
+		public int Axis2;
+		public int Axis3;
+		public int Axis4;
+		public int Axis5;
+		public int Axis6;
+		public int Axis7;
+		public int Axis8;
+
+		public static PosData Decode(byte[] answer) => ByteToStruct<PosData>(answer, 32);
+	}
+}
