@@ -275,6 +275,55 @@ namespace AlteRex
             return Receive(request, ref remote, false, log, timeout);
         }
 
+        /// <summary>
+        /// This waits up to timeout ms for a datagram and returns null when none came. With check,
+        /// datagrams whose req_id differs from the request's are skipped.
+        /// </summary>
+        private unsafe byte[] Receive(byte[] request, ref IPEndPoint remote, bool check, bool log, int timeout)
+        {
+            var _client = client;
+            var end = DateTime.Now.AddMilliseconds(timeout);
+            for (int wait; (wait = (int)(end - DateTime.Now).TotalMilliseconds) > 0;)
+            {
+                byte[] answer;
+                try
+                {
+                    _client.Client.ReceiveTimeout = wait;
+                    answer = _client.Receive(ref remote);
+                }
+                catch (SocketException exc) when (exc.SocketErrorCode != SocketError.TimedOut)
+                {
+                    // An ICMP error left by an earlier send is no answer; the wait goes on.
+                    continue;
+                }
+                catch (SocketException)
+                {
+                    break;
+                }
+                _recvPacket.Increment();
+                _recvByte.Add(answer.Length);
+                if (log) { this.log<AnswerHeader>(answer, false); }
+                if (check && request?.Length >= sizeof(RequestHeader))
+                {
+                    fixed (byte* p = request)
+                    {
+                        if (AnswerHeader.Deserialize(answer).req_id != ((RequestHeader*)p)->req_id) { continue; }
+                    }
+                }
+                return answer;
+            }
+            return null;
+        }
+
+        private unsafe void log<T>(byte[] data, bool hex) where T : unmanaged
+        {
+            if (data == null || data.Length < sizeof(T)) { return; }
+            fixed (byte* p = data)
+            {
+                _logger.LogDebug($"[{InstanceId}] {*(T*)p}" + (hex ? " " + data.ToHexString(sizeof(T), data.Length - sizeof(T), ",", "X2") : ""));
+            }
+        }
+
         private int Send_Receive2(byte[] request, out byte[] answer, int timeout = CommandTimeout)
         {
 
@@ -395,6 +444,7 @@ namespace AlteRex
         /// </summary>
         public int Open(string toIP, int toPort)
         {
+            IPAddr = new IPEndPoint(IPAddress.Parse(toIP), toPort);
             return 0;
         }
 
@@ -648,10 +698,10 @@ namespace AlteRex
         }
 
         /// <summary>
-        /// On .NET Core, "big5" is available only after CodePagesEncodingProvider has been
-        /// registered. Otherwise GetEncoding throws.
+        /// "big5" comes through EncodingExtensions, which registers CodePagesEncodingProvider
+        /// where the platform lacks it.
         /// </summary>
-        internal static string Byte2String(byte[] ans_recv, int startIndex, int size) => Encoding.GetEncoding("big5").GetString(ans_recv, startIndex, size).TrimZero();
+        internal static string Byte2String(byte[] ans_recv, int startIndex, int size) => Encoding.UTF8.GetEncoding("big5").GetString(ans_recv, startIndex, size).TrimZero();
 
         //以下為可用於lamda的簡易指令區
 
