@@ -95,12 +95,7 @@ namespace AlteRex.Stubs
             return Answer(request, Array.Empty<byte>());
         }
 
-        private byte[] Get(CommandCode command, int instance, int size)
-        {
-            var data = Data.TryGetValue((command, instance), out var stored) ? stored.ToArray() : new byte[size];
-            Array.Resize(ref data, size);
-            return data;
-        }
+        private byte[] Get(CommandCode command, int instance, int size) => Data.TryGetValue((command, instance), out var stored) ? stored : new byte[size];
 
         private byte[]? File(byte[] request)
         {
