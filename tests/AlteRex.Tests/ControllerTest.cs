@@ -35,7 +35,5 @@ namespace AlteRex.Tests
         }
 
         protected static byte[] Join(params object[] parts) => parts.SelectMany(p => p is byte[] b ? b : BitConverter.GetBytes((int)p)).ToArray();
-
-        protected static int Int(byte[] data, int index) => BitConverter.ToInt32(data, 4 * index);
     }
 }
