@@ -38,7 +38,7 @@ namespace AlteRex.Stubs
             { CommandCode.String16Multi, CommandCode.String16Var }, { CommandCode.String32Multi, CommandCode.String32Var },
         };
 
-        private readonly UdpClient _udp;
+        private readonly Socket _socket = new(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
         private readonly List<byte[]> _loading = new();
         private string _loadName = string.Empty;
         private byte[] _sending = Array.Empty<byte>();
@@ -53,25 +53,28 @@ namespace AlteRex.Stubs
 
         public Controller(int port)
         {
-            _udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, port));
-            Port = ((IPEndPoint)_udp.Client.LocalEndPoint!).Port;
+            _socket.Bind(new IPEndPoint(IPAddress.Loopback, port));
+            Port = ((IPEndPoint)_socket.LocalEndPoint!).Port;
             new Thread(Run) { IsBackground = true }.Start();
         }
 
-        public void Dispose() => _udp.Close();
+        public void Dispose() => _socket.Close();
 
         private void Run()
         {
+            var buffer = new byte[ushort.MaxValue];
             while (true)
             {
-                IPEndPoint? remote = null;
-                byte[] request;
-                try { request = _udp.Receive(ref remote); }
-                catch (SocketException) { continue; }
+                EndPoint remote = new IPEndPoint(IPAddress.Any, 0);
+                try
+                {
+                    var request = buffer.AsSpan(0, _socket.ReceiveFrom(buffer, ref remote)).ToArray();
+                    if (request.Length < 32) continue;
+                    var answer = MemoryMarshal.Read<RequestHeader>(request).kubun == 2 ? File(request) : Robot(request);
+                    if (answer != null) _socket.SendTo(answer, remote);
+                }
+                catch (SocketException) { }
                 catch (ObjectDisposedException) { return; }
-                if (request.Length < 32) continue;
-                var answer = MemoryMarshal.Read<RequestHeader>(request).kubun == 2 ? File(request) : Robot(request);
-                if (answer != null) _udp.Send(answer, answer.Length, remote);
             }
         }
 
