@@ -159,9 +159,8 @@ namespace AlteRex
                 time = v.Time;
                 unsafe
                 {
-                    // Both buffers are at least header-sized here. The stored request passed the
-                    // length check or is the 32-byte default, and the answer is a real reply or
-                    // the timeout buffer.
+                    // The stored request passed the length check or is the 32-byte default. An
+                    // answer shorter than a header reads as the timeout header.
                     fixed (byte* p1 = request_data, p2 = answer_data)
                     {
                         var pReq = (RequestHeader*)p1;
@@ -169,7 +168,7 @@ namespace AlteRex
                         // Both headers are copied out, so the caller can change the returned
                         // values without touching the stored buffers.
                         request = *pReq;
-                        answer = *pAnsw;
+                        answer = answer_data.Length >= sizeof(AnswerHeader) ? *pAnsw : AnswerHeader.Deserialize(_null_answer);
                     }
                 }
             }
@@ -189,7 +188,7 @@ namespace AlteRex
             {
                 fixed (byte* p = answer)
                 {
-                    return *(AnswerHeader*)p;
+                    return answer.Length >= sizeof(AnswerHeader) ? *(AnswerHeader*)p : AnswerHeader.Deserialize(_null_answer);
                 }
             }
         }
@@ -572,7 +571,7 @@ namespace AlteRex
         private unsafe T[] Decode<T>(byte[] answer) where T : unmanaged
         {
             T[] read_data = Array.Empty<T>();
-            if (answer.Length >= sizeof(AnswerHeader))
+            if (answer.Length >= sizeof(AnswerHeader) + sizeof(int))
             {
                 fixed(byte* p = answer)
                 {
@@ -1378,7 +1377,7 @@ namespace AlteRex
             // The local file named like the controller path is deleted first. For the backup path
             // the output actually goes to CMOS.BIN.
             if (File.Exists(job_name)) { File.Delete(job_name); }
-            StreamWriter fs = string.Compare(job_name, "/SPDRV/CMOSBK.BIN") == 0 ? new StreamWriter("CMOS.BIN") : new StreamWriter(job_name);
+            FileStream fs = string.Compare(job_name, "/SPDRV/CMOSBK.BIN") == 0 ? File.Create("CMOS.BIN") : File.Create(job_name);
             while (answer_header.BlockNo != 2147483648u + block_no)
             {
                 byte[] recv;
@@ -1399,9 +1398,8 @@ namespace AlteRex
                 }
                 if (answer_header.DataSize == (recv.Length - Marshal.SizeOf(answer_header)))
                 {
-                    // Block data is treated as ASCII text and written as it stands.
-                    String recv_buf = Encoding.ASCII.GetString(recv, Marshal.SizeOf(answer_header), (int)answer_header.DataSize);
-                    if (fs != null) { fs.Write(recv_buf); }
+                    // Block data is written byte for byte.
+                    if (fs != null) { fs.Write(recv, Marshal.SizeOf(answer_header), (int)answer_header.DataSize); }
                 }
 
                 block_no++;
@@ -1431,9 +1429,10 @@ namespace AlteRex
             // block_index 0 is the name block. Data blocks start at 1.
             int block_index = 0;
             AnswerHeader answer_header = new AnswerHeader();
-            // The whole local file is read as text before any packet is sent. Characters outside
-            // ASCII become '?' when the blocks are encoded.
-            StreamReader fs = new StreamReader(job_name);
+            // The whole local file is read before any packet is sent, one char a byte through
+            // Latin-1, so the blocks carry its bytes as they stand.
+            var latin1 = Encoding.GetEncoding("iso-8859-1");
+            StreamReader fs = new StreamReader(job_name, latin1, false);
             string str = String.Empty;
             if (fs != null)
             {
@@ -1453,7 +1452,7 @@ namespace AlteRex
                 else if (str.Length - 479 * (block_index - 1) <= 479)
                 {
                     data = new byte[str.Length - 479 * (block_index - 1)];
-                    Encoding.ASCII.GetBytes(str, 479 * (block_index - 1), data.Length, data, data.GetLowerBound(0));
+                    latin1.GetBytes(str, 479 * (block_index - 1), data.Length, data, data.GetLowerBound(0));
                     // The final data block sets the high bit of its number. Adding int.MinValue
                     // unchecked gives 0x80000000 | block_index, so block_index 3 is sent as
                     // 0x80000003.
@@ -1464,7 +1463,7 @@ namespace AlteRex
                     // This is a full middle block. It is numbered through Convert.ToUInt16, so
                     // block_index must stay within 0..65535.
                     data = new byte[479];
-                    Encoding.ASCII.GetBytes(str, 479 * (block_index - 1), data.Length, data, data.GetLowerBound(0));
+                    latin1.GetBytes(str, 479 * (block_index - 1), data.Length, data, data.GetLowerBound(0));
                     senddata = RequestHeader.Create(Convert.ToInt16(data.Length), 0x01, Convert.ToUInt16(block_index), 0x15, req_id);
                 }
                 byte[] s = CombineByteArray(senddata, data);

@@ -46,7 +46,7 @@ namespace AlteRex.Stubs
         /// <summary>The data part of each command and instance.</summary>
         public ConcurrentDictionary<(CommandCode, int), byte[]> Data { get; } = new();
 
-        /// <summary>The controller's files, name to text.</summary>
+        /// <summary>The controller's files, name to content, one char a byte.</summary>
         public ConcurrentDictionary<string, string> Files { get; } = new();
 
         public int Port { get; }
@@ -113,13 +113,13 @@ namespace AlteRex.Stubs
                     {
                         while (_loading.Count < block) _loading.Add(Array.Empty<byte>());
                         _loading[(int)block - 1] = request.AsSpan(32).ToArray();
-                        if ((header.BlockNo & LastBlock) != 0) Files[_loadName] = Encoding.ASCII.GetString(_loading.SelectMany(b => b).ToArray());
+                        if ((header.BlockNo & LastBlock) != 0) Files[_loadName] = Encoding.Latin1.GetString(_loading.SelectMany(b => b).ToArray());
                     }
                     return Answer(request, Array.Empty<byte>());
                 case 0x16 or 0x32 when header.ACK == 0:
                     if (header.Service == 0x16 && !Files.ContainsKey(text)) return NotFound(request);
                     var pattern = new Regex("^" + Regex.Escape(text).Replace("\\*", ".*").Replace("\\?", ".") + "$");
-                    _sending = Encoding.ASCII.GetBytes(header.Service == 0x16 ? Files[text] : string.Concat(Files.Keys.Where(n => pattern.IsMatch(n)).Order().Select(n => n + "\r\n")));
+                    _sending = Encoding.Latin1.GetBytes(header.Service == 0x16 ? Files[text] : string.Concat(Files.Keys.Where(n => pattern.IsMatch(n)).Order().Select(n => n + "\r\n")));
                     return Block(request, 1);
                 case 0x16 or 0x32:
                     return (header.BlockNo & LastBlock) != 0 ? null : Block(request, block + 1);

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
+using System.Text;
 using Microsoft.Extensions.Logging.Abstractions;
 using Xunit;
 
@@ -207,8 +208,8 @@ namespace AlteRex.Tests
         [Fact]
         public void LoadFileOfSeveralBlocksLeavesTheSameText()
         {
-            var text = string.Concat(Enumerable.Range(0, 60).Select(i => $"MOVJ C{i:D5} VJ=50.00\r\n"));
-            File.WriteAllText("LOAD.JBI", text);
+            var text = string.Concat(Enumerable.Range(0, 60).Select(i => $"MOVJ C{i:D5} VJ=50.00\r\n")) + "\u00e9\u00ff";
+            File.WriteAllBytes("LOAD.JBI", Encoding.Latin1.GetBytes(text));
             Assert.True(text.Length > 2 * 479);
             Assert.Equal(Ok, robot.LoadFile("LOAD.JBI", new ErrorCode[2]));
             Assert.Equal(text, controller.Files["LOAD.JBI"]);
@@ -219,11 +220,11 @@ namespace AlteRex.Tests
         {
             var text = string.Concat(Enumerable.Range(0, 60).Select(i => $"MOVL C{i:D5} V=100.0\r\n"));
             controller.Files["SAVE.JBI"] = text;
-            controller.Files["/SPDRV/CMOSBK.BIN"] = "CMOS BACKUP";
+            controller.Files["/SPDRV/CMOSBK.BIN"] = "CMOS\u0080\u00ffBACKUP";
             Assert.Equal(Ok, robot.SaveFile("SAVE.JBI", new ErrorCode[2]));
             Assert.Equal(Ok, robot.SaveFileBk(new ErrorCode[2]));
             Assert.Equal(text, File.ReadAllText("SAVE.JBI"));
-            Assert.Equal("CMOS BACKUP", File.ReadAllText("CMOS.BIN"));
+            Assert.Equal(Encoding.Latin1.GetBytes("CMOS\u0080\u00ffBACKUP"), File.ReadAllBytes("CMOS.BIN"));
         }
 
         [Fact]
