@@ -89,7 +89,7 @@ namespace AlteRex
         private static object _null_lock = new();
         private static byte[] _null_request = new byte[32];
 
-        private byte[] _empty1 = Array.Empty<byte>();
+        private byte[] _no_data = Array.Empty<byte>();
 
         public AlteRex(ILogger<AlteRex> logger)
 
@@ -480,8 +480,8 @@ namespace AlteRex
 
 
 
-        private int _empty3(byte[] answer) => 0;
-        private int _empty2;
+        private int _no_decode(byte[] answer) => 0;
+        private int _no_read;
         /// <summary>
         /// Data is decoded only when the transport succeeded, the reply length matches decode_len
         /// (any length when decode_len &lt;= 0), and Status is Success. Otherwise read_data stays
@@ -709,205 +709,205 @@ namespace AlteRex
         /// </summary>
         /// <param name="index">警報索引</param>
         /// <param name="read_data">返回警報資料</param>
-        public AnswerHeader AlmSnglR(int index, out AlmData read_data) => Exec(_empty1, CommandCode.Alarm, index, 0, 1, out read_data, AlmData.Decode); 
+        public AnswerHeader AlmSnglR(int index, out AlmData read_data) => Exec(_no_data, CommandCode.Alarm, index, 0, 1, out read_data, AlmData.Decode); 
 
         /// <summary>
         /// 讀取警報履歷資料
         /// </summary>
         /// <param name="index">警報索引</param>
         /// <param name="read_data">返回警報資料</param>
-        public AnswerHeader AlmIRSnglR(int index, out AlmData read_data) => Exec(_empty1, CommandCode.AlarmHistory, index, 0, 1, out read_data, AlmData.Decode);
+        public AnswerHeader AlmIRSnglR(int index, out AlmData read_data) => Exec(_no_data, CommandCode.AlarmHistory, index, 0, 1, out read_data, AlmData.Decode);
 
         /// <summary>
         /// 讀取機器人狀態
         /// </summary>
         /// <param name="read_data">返回狀態資料</param>
-        public AnswerHeader StsSnglR(out StatusData read_data) => Exec(_empty1, CommandCode.Status, 1, 0, 1, out read_data, StatusData.Decode, 40);
+        public AnswerHeader StsSnglR(out StatusData read_data) => Exec(_no_data, CommandCode.Status, 1, 0, 1, out read_data, StatusData.Decode, 40);
 
         /// <summary>
         /// 讀取JOB執行狀況
         /// </summary>
         /// <param name="read_data">返回執行狀態</param>
-        public AnswerHeader JobSnglR(int index, out JobData read_data) => Exec(_empty1, CommandCode.JobInfo, index, 0, 1, out read_data, JobData.Decode);
+        public AnswerHeader JobSnglR(int index, out JobData read_data) => Exec(_no_data, CommandCode.JobInfo, index, 0, 1, out read_data, JobData.Decode);
 
         /// <summary>
         /// 讀取軸數據
         /// </summary>
         /// <param name="index">選定軸別</param>
         /// <param name="read_data">返回軸數據</param>
-        public AnswerHeader AxisSnglR(int index, out AxisData read_data) => Exec(_empty1, CommandCode.AxisConfig, index, 0, 1, out read_data, AxisData.Decode, 64);
+        public AnswerHeader AxisSnglR(int index, out AxisData read_data) => Exec(_no_data, CommandCode.AxisConfig, index, 0, 1, out read_data, AxisData.Decode, 64);
 
         /// <summary>
         /// 讀取機器人位置數據
         /// </summary>
         /// <param name="index">選定軸別</param>
         /// <param name="read_data">返回位置數據</param>
-        public AnswerHeader RobPosSnglR(int index, out PosData read_data) => Exec(_empty1, CommandCode.RobotPosition, index, 0, 1, out read_data, PosData.Decode);
+        public AnswerHeader RobPosSnglR(int index, out PosData read_data) => Exec(_no_data, CommandCode.RobotPosition, index, 0, 1, out read_data, PosData.Decode);
 
         /// <summary>
         /// 讀取位置偏差數據
         /// </summary>
         /// <param name="index">選定軸別</param>
         /// <param name="read_data">返回偏差數據</param>
-        public AnswerHeader DevSnglR(int index, out CoordData read_data) => Exec(_empty1, CommandCode.PositionError, index, 0, 1, out read_data, CoordData.Decode);
+        public AnswerHeader DevSnglR(int index, out CoordData read_data) => Exec(_no_data, CommandCode.PositionError, index, 0, 1, out read_data, CoordData.Decode);
 
         /// <summary>
         /// 讀取扭矩數據
         /// </summary>
         /// <param name="index">選定軸別</param>
         /// <param name="read_data">返回數據扭矩數據</param>
-        public AnswerHeader TorqSnglR(int index, out CoordData read_data) => Exec(_empty1, CommandCode.Torque, index, 0, 1, out read_data, CoordData.Decode);
+        public AnswerHeader TorqSnglR(int index, out CoordData read_data) => Exec(_no_data, CommandCode.Torque, index, 0, 1, out read_data, CoordData.Decode);
 
         /// <summary>
         /// 讀取IO資訊
         /// </summary>
         /// <param name="location">IO端口</param>
         /// <param name="read_data">返回訊號</param>
-        public AnswerHeader IOSnglR(int location, out byte read_data) => Exec(_empty1, CommandCode.IO, location, 1, SERV_GATAT, out read_data, answer => answer[32], 33);
+        public AnswerHeader IOSnglR(int location, out byte read_data) => Exec(_no_data, CommandCode.IO, location, 1, SERV_GATAT, out read_data, answer => answer[32], 33);
 
         /// <summary>
         /// 寫入IO資訊
         /// </summary>
         /// <param name="location">IO端口</param>
         /// <param name="write_data">輸出訊號值</param>
-        public AnswerHeader IOSnglW(int location, byte write_data) => Exec(new byte[] { write_data }, CommandCode.IO, location, 1, SERV_SACAT, out _empty2, _empty3);
+        public AnswerHeader IOSnglW(int location, byte write_data) => Exec(new byte[] { write_data }, CommandCode.IO, location, 1, SERV_SACAT, out _no_read, _no_decode);
 
         /// <summary>
         /// 讀取暫存器
         /// </summary>
         /// <param name="location">暫存器編號</param>
         /// <param name="read_data">返回數據</param>
-        public AnswerHeader RegSnglR(int location, out short read_data) => Exec(_empty1, CommandCode.Register, location, 1, SERV_GATAT, out read_data, answer => BitConverter.ToInt16(answer, 32),34);//read
+        public AnswerHeader RegSnglR(int location, out short read_data) => Exec(_no_data, CommandCode.Register, location, 1, SERV_GATAT, out read_data, answer => BitConverter.ToInt16(answer, 32),34);//read
 
         /// <summary>
         /// 寫入暫存器
         /// </summary>
         /// <param name="location">暫存器編號</param>
         /// <param name="write_data">寫入數據</param>
-        public AnswerHeader RegSnglW(int location, short write_data) => Exec(BitConverter.GetBytes(write_data), CommandCode.Register, location, 1, SERV_SACAT, out _empty2, _empty3);//write
+        public AnswerHeader RegSnglW(int location, short write_data) => Exec(BitConverter.GetBytes(write_data), CommandCode.Register, location, 1, SERV_SACAT, out _no_read, _no_decode);//write
 
         /// <summary>
         /// This reads a single byte variable. The reply must be exactly 33 bytes, the header plus
         /// one value byte.
         /// </summary>
-        public AnswerHeader ByteSnglR(int location, out byte read_data) => Exec(_empty1, CommandCode.ByteVar, location, 1, SERV_GATAT, out read_data, answer => answer[32], 33);
+        public AnswerHeader ByteSnglR(int location, out byte read_data) => Exec(_no_data, CommandCode.ByteVar, location, 1, SERV_GATAT, out read_data, answer => answer[32], 33);
 
-        public AnswerHeader ByteSnglW(int location, byte write_data) => Exec(new byte[] { write_data }, CommandCode.ByteVar, location, 1, SERV_SACAT, out _empty2, _empty3);//write  
+        public AnswerHeader ByteSnglW(int location, byte write_data) => Exec(new byte[] { write_data }, CommandCode.ByteVar, location, 1, SERV_SACAT, out _no_read, _no_decode);//write  
 
-        public AnswerHeader NumSnglR(int location, out short read_data) => Exec(_empty1, CommandCode.IntegerVar, location, 1, SERV_GATAT, out read_data, answer => BitConverter.ToInt16(answer, 32), 34);//read   
+        public AnswerHeader NumSnglR(int location, out short read_data) => Exec(_no_data, CommandCode.IntegerVar, location, 1, SERV_GATAT, out read_data, answer => BitConverter.ToInt16(answer, 32), 34);//read   
 
-        public AnswerHeader NumSnglW(int location, short write_data) => Exec(BitConverter.GetBytes(write_data), CommandCode.IntegerVar, location, 1, SERV_SACAT, out _empty2, _empty3);//write 
+        public AnswerHeader NumSnglW(int location, short write_data) => Exec(BitConverter.GetBytes(write_data), CommandCode.IntegerVar, location, 1, SERV_SACAT, out _no_read, _no_decode);//write 
 
         /// <summary>
         /// This is the 4-byte integer variable. It uses service 1 to read and 2 to write, and the
         /// reply must be 36 bytes.
         /// </summary>
-        public AnswerHeader NumSnglR(int location, out int read_data) => Exec(_empty1, CommandCode.DoubleVar, location, 1, 1, out read_data, answer => BitConverter.ToInt32(answer, 32), 36);//read 
+        public AnswerHeader NumSnglR(int location, out int read_data) => Exec(_no_data, CommandCode.DoubleVar, location, 1, 1, out read_data, answer => BitConverter.ToInt32(answer, 32), 36);//read 
 
-        public AnswerHeader NumSnglW(int location, int write_data) => Exec(BitConverter.GetBytes(write_data), CommandCode.DoubleVar, location, 1, 2, out _empty2, _empty3);//write 
+        public AnswerHeader NumSnglW(int location, int write_data) => Exec(BitConverter.GetBytes(write_data), CommandCode.DoubleVar, location, 1, 2, out _no_read, _no_decode);//write 
 
         /// <summary>
         /// This is the 4-byte real variable. It uses the same service numbers and the same 36-byte
         /// reply as the integer form.
         /// </summary>
-        public AnswerHeader NumSnglR(int location, out float read_data) => Exec(_empty1, CommandCode.RealVar, location, 1, 1, out read_data, answer => BitConverter.ToSingle(answer, 32), 36);//read 
+        public AnswerHeader NumSnglR(int location, out float read_data) => Exec(_no_data, CommandCode.RealVar, location, 1, 1, out read_data, answer => BitConverter.ToSingle(answer, 32), 36);//read 
 
-        public AnswerHeader NumSnglW(int location, float write_data) => Exec(BitConverter.GetBytes(write_data), CommandCode.RealVar, location, 1, 2, out _empty2, _empty3);//write 
+        public AnswerHeader NumSnglW(int location, float write_data) => Exec(BitConverter.GetBytes(write_data), CommandCode.RealVar, location, 1, 2, out _no_read, _no_decode);//write 
 
         /// <summary>
         /// 讀取變數的文字字串(16字元)
         /// </summary>
         /// <param name="location">讀取的變數編號</param>
         /// <param name="read_data">返回讀出的文字字串</param>
-        public AnswerHeader Str16SnglR(int location, out string read_data) => Exec(_empty1, CommandCode.String16Var, location, 1, 1, out read_data, answer => Encoding.ASCII.GetString(answer, 32, 16).TrimZero(),48);//read 
+        public AnswerHeader Str16SnglR(int location, out string read_data) => Exec(_no_data, CommandCode.String16Var, location, 1, 1, out read_data, answer => Encoding.ASCII.GetString(answer, 32, 16).TrimZero(),48);//read 
 
         /// <summary>
         /// 寫入變數的文字字串(16字元)
         /// </summary>
         /// <param name="location">寫入的變數編號</param>
         /// <param name="write_data">寫入的文字字串</param>
-        public AnswerHeader Str16SnglW(int location, string write_data) { var v = Encoding.ASCII.GetBytes(write_data); Array.Resize(ref v, 16); return Exec(v, CommandCode.String16Var, location, 1, 2, out _empty2, _empty3); }//write 
+        public AnswerHeader Str16SnglW(int location, string write_data) { var v = Encoding.ASCII.GetBytes(write_data); Array.Resize(ref v, 16); return Exec(v, CommandCode.String16Var, location, 1, 2, out _no_read, _no_decode); }//write 
 
         /// <summary>
         /// 讀取位置變數
         /// </summary>
         /// <param name="index">變數編號</param>
         /// <param name="read_data">返回位置數據</param>
-        public AnswerHeader PosSnglR(int index, out PosData read_data) => Exec(_empty1, CommandCode.PositionVar, index, 0, 1, out read_data, PosData.Decode); //read
+        public AnswerHeader PosSnglR(int index, out PosData read_data) => Exec(_no_data, CommandCode.PositionVar, index, 0, 1, out read_data, PosData.Decode); //read
 
         /// <summary>
         /// The position is sent as the raw bytes of the struct, so field layout and size must match
         /// what the controller expects.
         /// </summary>
-        public AnswerHeader PosSnglW(int location, PosData write_data) => Exec(StructToByte(write_data), CommandCode.PositionVar, location, 0, 2, out _empty2, _empty3);//write  
+        public AnswerHeader PosSnglW(int location, PosData write_data) => Exec(StructToByte(write_data), CommandCode.PositionVar, location, 0, 2, out _no_read, _no_decode);//write  
 
         /// <summary>
         /// 讀取基座標位置變數
         /// </summary>
         /// <param name="index">基座標編號</param>
         /// <param name="read_data">返回數據</param>
-        public AnswerHeader BasePosSnglR(int index, out CoordTypeData read_data) => Exec(_empty1, CommandCode.BasePositionVar, index, 0, 1, out read_data, CoordTypeData.Decode);//read
+        public AnswerHeader BasePosSnglR(int index, out CoordTypeData read_data) => Exec(_no_data, CommandCode.BasePositionVar, index, 0, 1, out read_data, CoordTypeData.Decode);//read
 
-        public AnswerHeader BasePosSnglW(int index, CoordTypeData write_data) => Exec(StructToByte(write_data), CommandCode.BasePositionVar, index, 0, 2, out _empty2, _empty3);//write  
+        public AnswerHeader BasePosSnglW(int index, CoordTypeData write_data) => Exec(StructToByte(write_data), CommandCode.BasePositionVar, index, 0, 2, out _no_read, _no_decode);//write  
 
         /// <summary>
         /// 讀取外部軸座標位置變數
         /// </summary>
         /// <param name="index">外部軸編號</param>
         /// <param name="read_data">返回數據</param>
-        public AnswerHeader ExternalSnglR(int index, out CoordTypeData read_data) => Exec(_empty1, CommandCode.ExternalAxisVar, index, 0, 1, out read_data, CoordTypeData.Decode); //read
+        public AnswerHeader ExternalSnglR(int index, out CoordTypeData read_data) => Exec(_no_data, CommandCode.ExternalAxisVar, index, 0, 1, out read_data, CoordTypeData.Decode); //read
 
-        public AnswerHeader ExternalSnglW(int index, CoordTypeData write_data) => Exec(StructToByte(write_data), CommandCode.ExternalAxisVar, index, 0, 2, out _empty2, _empty3);//write  
+        public AnswerHeader ExternalSnglW(int index, CoordTypeData write_data) => Exec(StructToByte(write_data), CommandCode.ExternalAxisVar, index, 0, 2, out _no_read, _no_decode);//write  
 
         /// <summary>
         /// 警報清除
         /// </summary>
-        public AnswerHeader AlmReset() => Exec(BitConverter.GetBytes(1), CommandCode.AlarmReset, 1, 1, SERV_SACAT, out _empty2, _empty3);
+        public AnswerHeader AlmReset() => Exec(BitConverter.GetBytes(1), CommandCode.AlarmReset, 1, 1, SERV_SACAT, out _no_read, _no_decode);
 
         /// <summary>
         /// 錯誤取消
         /// </summary>
-        public AnswerHeader ErrorCancel() => Exec(BitConverter.GetBytes(1), CommandCode.AlarmReset, 2, 1, SERV_SACAT, out _empty2, _empty3);
+        public AnswerHeader ErrorCancel() => Exec(BitConverter.GetBytes(1), CommandCode.AlarmReset, 2, 1, SERV_SACAT, out _no_read, _no_decode);
 
         /// <summary>
         /// Hold ON/OFF 請求
         /// </summary>
-        public AnswerHeader HoldSwitch(bool on_off) => Exec(BitConverter.GetBytes(on_off ? 1 : 2), CommandCode.HoldServo, 1, 1, SERV_SACAT, out _empty2, _empty3);
+        public AnswerHeader HoldSwitch(bool on_off) => Exec(BitConverter.GetBytes(on_off ? 1 : 2), CommandCode.HoldServo, 1, 1, SERV_SACAT, out _no_read, _no_decode);
 
         /// <summary>
         /// 伺服電源ON/OFF 請求
         /// </summary>
-        public AnswerHeader ServoSwitch(bool on_off) => Exec(BitConverter.GetBytes(on_off ? 1 : 2), CommandCode.HoldServo, 2, 1, SERV_SACAT, out _empty2, _empty3);
+        public AnswerHeader ServoSwitch(bool on_off) => Exec(BitConverter.GetBytes(on_off ? 1 : 2), CommandCode.HoldServo, 2, 1, SERV_SACAT, out _no_read, _no_decode);
 
         /// <summary>
         /// H-lock On/Off
         /// </summary>
-        public AnswerHeader HLockSwitch(bool on_off) => Exec(BitConverter.GetBytes(on_off ? 1 : 2), CommandCode.HoldServo, 3, 1, SERV_SACAT, out _empty2, _empty3);
+        public AnswerHeader HLockSwitch(bool on_off) => Exec(BitConverter.GetBytes(on_off ? 1 : 2), CommandCode.HoldServo, 3, 1, SERV_SACAT, out _no_read, _no_decode);
 
         /// <summary>
         /// 單步模式請求
         /// </summary>
-        public AnswerHeader Cycle2Step() => Exec(BitConverter.GetBytes(1), CommandCode.CycleMode, 2, 1, SERV_SACAT, out _empty2, _empty3);
+        public AnswerHeader Cycle2Step() => Exec(BitConverter.GetBytes(1), CommandCode.CycleMode, 2, 1, SERV_SACAT, out _no_read, _no_decode);
 
         /// <summary>
         /// 單循環模式請求
         /// </summary>
-        public AnswerHeader Cycle2Cycle() => Exec(BitConverter.GetBytes(2), CommandCode.CycleMode, 2, 1, SERV_SACAT, out _empty2, _empty3);
+        public AnswerHeader Cycle2Cycle() => Exec(BitConverter.GetBytes(2), CommandCode.CycleMode, 2, 1, SERV_SACAT, out _no_read, _no_decode);
 
         /// <summary>
         /// 連續模式請求
         /// </summary>
-        public AnswerHeader Cycle2Cont() => Exec(BitConverter.GetBytes(3), CommandCode.CycleMode, 2, 1, SERV_SACAT, out _empty2, _empty3);//寫入
+        public AnswerHeader Cycle2Cont() => Exec(BitConverter.GetBytes(3), CommandCode.CycleMode, 2, 1, SERV_SACAT, out _no_read, _no_decode);//寫入
 
         /// <summary>
         /// 顯示訊息
         /// </summary>
-        public AnswerHeader Display(string message) { var v = Encoding.ASCII.GetBytes(message ?? string.Empty); Array.Resize(ref v, 32); v[30] = 0; v[31] = 0; return Exec(v, CommandCode.Display, 1, 1, SERV_SACAT, out _empty2, _empty3); }
+        public AnswerHeader Display(string message) { var v = Encoding.ASCII.GetBytes(message ?? string.Empty); Array.Resize(ref v, 32); v[30] = 0; v[31] = 0; return Exec(v, CommandCode.Display, 1, 1, SERV_SACAT, out _no_read, _no_decode); }
 
         /// <summary>
         /// 程式執行指令，不需等待完成執行就會完成此指令
         /// </summary>
-        public AnswerHeader JobStart() => Exec(BitConverter.GetBytes(1), CommandCode.JobStart, 1, 1, SERV_SACAT, out _empty2, _empty3);//寫入
+        public AnswerHeader JobStart() => Exec(BitConverter.GetBytes(1), CommandCode.JobStart, 1, 1, SERV_SACAT, out _no_read, _no_decode);//寫入
 
         /// <summary>
         /// 選擇JOB
@@ -923,7 +923,7 @@ namespace AlteRex
             // number bytes 32–35, so names longer than 32 bytes are cut.
             line_number = Min(Max(line_number, 0), 9999);
             BitConverter.GetBytes(line_number).CopyTo(v, 32);
-            return Exec(v, CommandCode.JobSelect, type, 0, 2, out _empty2, _empty3);
+            return Exec(v, CommandCode.JobSelect, type, 0, 2, out _no_read, _no_decode);
         }
 
         /// <summary>
@@ -931,14 +931,14 @@ namespace AlteRex
         /// </summary>
         /// <param name="type">時間類型</param>
         /// <param name="read_data">返回數據時間</param>
-        public AnswerHeader TimeSnglR(int type, out TimeData read_data) => Exec(_empty1, CommandCode.ManagementTime, type, 0, 1, out read_data, TimeData.Decode, 60); //read   
+        public AnswerHeader TimeSnglR(int type, out TimeData read_data) => Exec(_no_data, CommandCode.ManagementTime, type, 0, 1, out read_data, TimeData.Decode, 60); //read   
 
         /// <summary>
         /// 讀取關於系統的資訊
         /// </summary>
         /// <param name="type">資訊類型</param>
         /// <param name="read_data">返回系統資訊</param>
-        public AnswerHeader SysInfoSnglR(int type, out SysInfo read_data) => Exec(_empty1, CommandCode.SystemInfo, type, 0, 1, out read_data, SysInfo.Decode, 80);//read          
+        public AnswerHeader SysInfoSnglR(int type, out SysInfo read_data) => Exec(_no_data, CommandCode.SystemInfo, type, 0, 1, out read_data, SysInfo.Decode, 80);//read          
 
         /// <summary>
         /// 讀取I/O資料(複數)
@@ -1052,41 +1052,41 @@ namespace AlteRex
         /// </summary>
         /// <param name="index">報警索引</param>
         /// <param name="read_data">返回報警詳細訊息</param>
-        public AnswerHeader AlmSubSnglR(int index, out AlmSubData read_data) => Exec(_empty1, CommandCode.AlarmSub, index, 0, 1, out read_data, AlmSubData.Decode,300);
+        public AnswerHeader AlmSubSnglR(int index, out AlmSubData read_data) => Exec(_no_data, CommandCode.AlarmSub, index, 0, 1, out read_data, AlmSubData.Decode,300);
 
         /// <summary>
         /// 讀取報警履歷訊息
         /// </summary>
         /// <param name="index">報警索引</param>
         /// <param name="read_data">返回報警詳細訊息</param>
-        public AnswerHeader AlmIRSubSnglR(int index, out AlmSubData read_data) => Exec(_empty1, CommandCode.AlarmHistorySub, index, 0, 1, out read_data, AlmSubData.Decode,300);
+        public AnswerHeader AlmIRSubSnglR(int index, out AlmSubData read_data) => Exec(_no_data, CommandCode.AlarmHistorySub, index, 0, 1, out read_data, AlmSubData.Decode,300);
 
         /// <summary>
         /// 直角座標移動
         /// </summary>
         /// <param name="op">操作類型</param>
         /// <param name="move_data">移動數據</param>
-        public AnswerHeader MoveCoord(int op, CoordMove move_data) => Exec(StructToByte(move_data), CommandCode.MoveCartesian, op, 1, 2, out _empty2, _empty3);//write
+        public AnswerHeader MoveCoord(int op, CoordMove move_data) => Exec(StructToByte(move_data), CommandCode.MoveCartesian, op, 1, 2, out _no_read, _no_decode);//write
 
         /// <summary>
         /// The pulse move is sent as the raw bytes of PulseMove. op selects the operation type, as
         /// in MoveCoord.
         /// </summary>
-        public AnswerHeader MovePulse(int op, PulseMove move_data) => Exec(StructToByte(move_data), CommandCode.MovePulse, op, 1, 2, out _empty2, _empty3);//write 
+        public AnswerHeader MovePulse(int op, PulseMove move_data) => Exec(StructToByte(move_data), CommandCode.MovePulse, op, 1, 2, out _no_read, _no_decode);//write 
 
         /// <summary>
         /// 讀取變數的字串(32字元)
         /// </summary>
         /// <param name="location">讀取的變數編號</param>
         /// <param name="read_data">讀出的數據</param>
-        public AnswerHeader Str32SnglR(int location, out string read_data) => Exec(_empty1, CommandCode.String32Var, location, 1, 1, out read_data, answer => Encoding.ASCII.GetString(answer, 32, 32).TrimZero(), 64);
+        public AnswerHeader Str32SnglR(int location, out string read_data) => Exec(_no_data, CommandCode.String32Var, location, 1, 1, out read_data, answer => Encoding.ASCII.GetString(answer, 32, 32).TrimZero(), 64);
 
         /// <summary>
         /// 寫入變數的字串(32字元)
         /// </summary>
         /// <param name="location">寫入的變數編號</param>
         /// <param name="write_data">寫入的數據</param>
-        public AnswerHeader Str32SnglW(int location, string write_data) { var v = Encoding.ASCII.GetBytes(write_data); Array.Resize(ref v, 32); return Exec(v, CommandCode.String32Var, location, 1, 2, out _empty2, _empty3); }
+        public AnswerHeader Str32SnglW(int location, string write_data) { var v = Encoding.ASCII.GetBytes(write_data); Array.Resize(ref v, 32); return Exec(v, CommandCode.String32Var, location, 1, 2, out _no_read, _no_decode); }
 
         /// <summary>
         /// Each slot is 32 bytes. The count comes first and is limited to what fits, as in Decode.
