@@ -83,8 +83,8 @@ namespace AlteRex
         /// <summary>
         /// 通訊記錄
         /// </summary>
-        private Dictionary<int, (byte[] Request, byte[] Answer, TimeSpan Time)> results1 = new();//以電文ID儲存通訊記錄(ACK電文和replay電文組合)
-        private Dictionary<CommandCode, byte[]> results2 = new();//以CMD ID儲存通訊記錄(ACK電文和replay電文組合)
+        private Dictionary<int, (byte[] Request, byte[] Answer, TimeSpan Time)> results_by_id = new();//以電文ID儲存通訊記錄(ACK電文和replay電文組合)
+        private Dictionary<CommandCode, byte[]> results_by_cmd = new();//以CMD ID儲存通訊記錄(ACK電文和replay電文組合)
         private static byte[] _null_answer_;//錯誤代碼:Timeover
         private static object _null_lock = new();
         private static byte[] _null_request = new byte[32];
@@ -152,7 +152,7 @@ namespace AlteRex
 
             // The lookup uses the current req_id. After a new request has been created, this
             // returns that request's record (pending or finished) and not the one before it.
-            if (results1.TryGetValue(req_id, out var v))
+            if (results_by_id.TryGetValue(req_id, out var v))
             {
                 request_data = v.Request ?? _null_request;
                 answer_data = v.Answer ?? _null_answer;
@@ -182,7 +182,7 @@ namespace AlteRex
         public AnswerHeader GetResult(CommandCode cmd)
         {
             // A missing command, or one still waiting (answer null), yields the Timeout header.
-            results2.TryGetValue(cmd, out var answer);
+            results_by_cmd.TryGetValue(cmd, out var answer);
             answer = answer ?? _null_answer;
             unsafe
             {
@@ -204,11 +204,11 @@ namespace AlteRex
                     var pReq = (RequestHeader*)p;
                     // Each command keeps just its latest answer. An older entry for the same
                     // command is overwritten.
-                    results2[pReq->CommandNo] = answer;
+                    results_by_cmd[pReq->CommandNo] = answer;
                 }
             }
             // A null answer marks an exchange that is still pending.
-            results1[req_id] = (request, answer, t);
+            results_by_id[req_id] = (request, answer, t);
         }
 
         /// <summary>
