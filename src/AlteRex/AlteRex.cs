@@ -529,7 +529,7 @@ namespace AlteRex
                 {
                     var pReq = (RequestHeader*)p;
                     var pSize = (int*)(pReq + 1);
-                    *(int*)pSize = write_data.Length;
+                    *pSize = write_data.Length;
                     var pDat = (T*)(pSize + 1);
                     for (int i = 0; i < write_data.Length; i++)
                     {
@@ -620,7 +620,7 @@ namespace AlteRex
             {
                 if (j + strlen <= answer.Length)
                 {
-                    read_data[i] = Encoding.UTF8.GetString(answer, j, strlen).TrimZero(); ;
+                    read_data[i] = Encoding.UTF8.GetString(answer, j, strlen).TrimZero();
                 }
                 else
                 {
@@ -1399,7 +1399,7 @@ namespace AlteRex
                 if (answer_header.DataSize == (recv.Length - Marshal.SizeOf(answer_header)))
                 {
                     // Block data is written byte for byte.
-                    if (fs != null) { fs.Write(recv, Marshal.SizeOf(answer_header), (int)answer_header.DataSize); }
+                    if (fs != null) { fs.Write(recv, Marshal.SizeOf(answer_header), answer_header.DataSize); }
                 }
 
                 block_no++;
